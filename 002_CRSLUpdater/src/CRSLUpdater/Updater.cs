@@ -366,6 +366,8 @@ del ""{monitorScript}"" >nul 2>&1
                                 {
                                     string errorMessage = GetMsiErrorDescription(installProcess.ExitCode);
                                     Log($"Installation failed with exit code {installProcess.ExitCode}: {errorMessage}");
+                                    if (IsFatalMsiError(installProcess.ExitCode))
+                                        break;
 
                                     if (attempt < maxAttempts)
                                     {
@@ -437,6 +439,8 @@ del ""{monitorScript}"" >nul 2>&1
                                         {
                                             string errorMessage = GetMsiErrorDescription(installProcess.ExitCode);
                                             Log($"Fallback installation failed with exit code {installProcess.ExitCode}: {errorMessage}");
+                                            if (IsFatalMsiError(installProcess.ExitCode))
+                                                break;
 
                                             if (attempt < 2)
                                             {

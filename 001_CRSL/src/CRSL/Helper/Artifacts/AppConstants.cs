@@ -109,6 +109,7 @@ namespace CRSL.Helper.Artifacts
             _configuration = configuration;
         }
         public static string SSHKey => _configuration?["Secrets:SSHKey"] ?? string.Empty;
+        public static string DriveApiBaseUri => _configuration?["GoogleDrive:BaseUri"] ?? string.Empty;
 
         private static string GetSystemDrive()
         {

@@ -365,6 +365,9 @@ public static class AppLifecycleManager
 
     private static string GetUninstallCommand(string appName, string version)
     {
+        if (!OperatingSystem.IsWindows())
+            return null;
+
         // Both the native and the 32-bit (WOW6432Node) uninstall views are searched, native first.
         string[] registryParents = [
             @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall",

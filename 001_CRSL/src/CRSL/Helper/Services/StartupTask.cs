@@ -2,7 +2,6 @@ using CRSL.Helper.Artifacts;
 using SellaLix.Helper.Services;
 using Microsoft.Extensions.Hosting;
 using CRSL.Helper.Services;
-using CRSL.Tray;
 
 namespace CRSL.Helper.Services
 {

@@ -6,7 +6,6 @@ using CRSL.Helper.Services;
 using CRSL.Models;
 using SellaLix.Helper;
 using BRIVATRA_Wireless_Power_Test_Suite_Launcher.Helper.SSHKeyDecoder;
-using BRIVATRA_Wireless_Power_Test_Suite_Launcher.Utility;
 using Helper.Models;
 using Microsoft.AspNetCore.Http;
 
@@ -137,7 +136,7 @@ namespace CRSL.Helper.ControllerHelper.AppLifeCycleControllerHelper
                     return new List<CRSLMetaDataInfo>();
 
                 // Determine access level dynamically based on key content
-                var accessLevel = fileContent.Contains("QA") ? AccessLevel.QA : fileContent.Contains("WPC") ? AccessLevel.WPC : fileContent.Contains("ATL") ? AccessLevel.AT: AccessLevel.None;
+                var accessLevel = fileContent.Contains("QA") ? AccessLevel.QA : fileContent.Contains("WPC") ? AccessLevel.WPC : fileContent.Contains("ATL") ? AccessLevel.ATL: AccessLevel.None;
 
                 if (accessLevel == AccessLevel.None)
                     return new List<CRSLMetaDataInfo>();

@@ -1,0 +1,9 @@
+namespace SellaLix.Helper
+{
+    /// <summary>
+    /// Upload side of the installer transfers. InstallActionHelper only creates it.
+    /// </summary>
+    public class HubspotUploadHelper
+    {
+    }
+}
