@@ -54,6 +54,25 @@ namespace CRSL.Tests
         }
 
         [Fact]
+        public async Task RepairLaunchAppInfoAndPutMetadata_GiveTheirAnswers()
+        {
+            using var factory = TestService.Start();
+            var client = factory.CreateClient();
+            MetaDataHelper.SerializeToExcel([TestService.Entry("C3 TPT", "1.0.0")]);
+
+            var repair = await TestService.PostAction(client, Actions.Repair, "C3 TPT");
+            var launch = await TestService.PostAction(client, Actions.Launch, "C3 TPT");
+            var putMetadata = await client.PutAsync("metadata", null);
+
+            Assert.Equal("Repair functionality is not yet implemented.", (string)repair["message"]["message"]);
+            Assert.Empty(repair["metadata"].AsArray()); // no access key
+            // Off Windows no installed application is found to launch or list.
+            Assert.Equal("Application launch error", (string)launch["message"]["message"]);
+            Assert.Equal("false", await client.GetStringAsync("appinfo"));
+            Assert.Equal("Metadata updated successfully.", await putMetadata.Content.ReadAsStringAsync());
+        }
+
+        [Fact]
         public async Task Install_DownloadsExtractsAndRecordsTheExePath()
         {
             using var factory = TestService.Start();

@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using System.Reflection;
+using System.Runtime.Versioning;
 using Xunit;
 
 namespace CRSLUpdater.Tests
@@ -39,6 +40,7 @@ namespace CRSLUpdater.Tests
         }
 
         [Fact]
+        [UnsupportedOSPlatform("windows")]
         public void Update_EndsTheAppReplacesTheProductCleansUpAndRelaunches()
         {
             string newMsi = CreateMsi("2.0.0"), oldMsi = CreateMsi("1.0.0");
