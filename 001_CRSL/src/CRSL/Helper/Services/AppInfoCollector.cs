@@ -93,7 +93,8 @@ namespace CRSL.Helper.Services
             Directory.CreateDirectory(versionFolder);
             string zipPath = Path.Combine(versionFolder, driveFileId + ".zip");
 
-            CloudService.DownloadDriveFileAsync(driveFileId, zipPath).GetAwaiter().GetResult();
+            using (var driveService = CloudService.CreateDriveService())
+                CloudService.DownloadDriveFileAsync(driveService, driveFileId, zipPath).GetAwaiter().GetResult();
             ZipFile.ExtractToDirectory(zipPath, versionFolder, true);
             File.Delete(zipPath);
 

@@ -35,8 +35,11 @@ namespace SellaLix.Helper.Services
                 string updaterPath = Path.Combine(AppConstants.MasterMetadataPath, AppConstants.UpdaterMetadataFileName);
                 string masterFileId = AppConstants.IsDevTest ? AppConstants.OneDriveLauncherFileId_Dev : AppConstants.OneDriveLauncherFileId;
 
-                await DownloadDriveFileAsync(masterFileId, masterPath);
-                await DownloadDriveFileAsync(AppConstants.OneDriveLauncherFileId_AutoUpdate, updaterPath);
+                using (var driveService = CreateDriveService())
+                {
+                    await DownloadDriveFileAsync(driveService, masterFileId, masterPath);
+                    await DownloadDriveFileAsync(driveService, AppConstants.OneDriveLauncherFileId_AutoUpdate, updaterPath);
+                }
 
                 MergeMasterIntoLocal(ExcelHelper.DeserializeFromExcel(masterPath));
 
@@ -51,18 +54,23 @@ namespace SellaLix.Helper.Services
         }
 
         /// <summary>
-        /// Saves the Drive file at destinationPath, with the service account at
-        /// AppConstants.CredFilePath. Throws when the download fails.
+        /// A Drive client signed in with the service account at AppConstants.CredFilePath.
         /// </summary>
-        internal static async Task DownloadDriveFileAsync(string fileId, string destinationPath)
+        internal static DriveService CreateDriveService()
         {
             var credential = CredentialFactory.FromFile<ServiceAccountCredential>(AppConstants.CredFilePath).ToGoogleCredential().CreateScoped(DriveService.Scope.DriveReadonly);
-            using var driveService = new DriveService(new BaseClientService.Initializer
+            return new DriveService(new BaseClientService.Initializer
             {
                 HttpClientInitializer = credential,
                 BaseUri = string.IsNullOrEmpty(AppConstants.DriveApiBaseUri) ? null : AppConstants.DriveApiBaseUri
             });
+        }
 
+        /// <summary>
+        /// Saves the Drive file at destinationPath. Throws when the download fails.
+        /// </summary>
+        internal static async Task DownloadDriveFileAsync(DriveService driveService, string fileId, string destinationPath)
+        {
             using var stream = new MemoryStream();
             var progress = await driveService.Files.Get(fileId).DownloadAsync(stream);
             if (progress.Status != DownloadStatus.Completed)
