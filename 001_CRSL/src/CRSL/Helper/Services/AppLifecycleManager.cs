@@ -5,9 +5,9 @@ using System.IO;
 using System.Linq;
 using System.Management;
 using System.Threading;
+using Microsoft.Win32;
 using CRSL.Models;
 using CRSL.Helper.Artifacts;
-using CRSL.Helper.Utils;
 
 namespace CRSL.Helper.Services;
 
@@ -365,34 +365,49 @@ public static class AppLifecycleManager
 
     private static string GetUninstallCommand(string appName, string version)
     {
-        if (!OperatingSystem.IsWindows())
-            return null;
-
         // Both the native and the 32-bit (WOW6432Node) uninstall views are searched, native first.
-        foreach (var (_, subKey) in RegistryHelper.GetUninstallEntries())
+        string[] registryParents = [
+            @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall",
+            @"SOFTWARE\WOW6432Node\Microsoft\Windows\CurrentVersion\Uninstall"
+        ];
+
+        foreach (string registryParent in registryParents)
         {
-            using (subKey)
+            // Access the registry key for installed programs
+            using (RegistryKey key = Registry.LocalMachine.OpenSubKey(registryParent))
             {
-                string displayName = subKey.GetValue("DisplayName") as string;
-                string displayPublisher = subKey.GetValue("Publisher") as string;
-                string displayVersion = subKey.GetValue("DisplayVersion") as string;
-
-                // The display name may match by app name or by containing the
-                // version. The publisher and exact version checks below narrow the
-                // match.
-                if (!string.IsNullOrEmpty(displayName) && (displayName.Contains(appName, StringComparison.OrdinalIgnoreCase)
-                    || displayName.Contains(version)))
+                if (key != null)
                 {
-                    if (displayPublisher != null && AppConstants.publisherFilters.Any(filter => displayPublisher.Contains(filter, StringComparison.OrdinalIgnoreCase)))
+                    foreach (string subKeyName in key.GetSubKeyNames())
                     {
-                        if (string.IsNullOrEmpty(version) || (displayVersion != null && displayVersion.Equals(version, StringComparison.OrdinalIgnoreCase)))
+                        using (RegistryKey subKey = key.OpenSubKey(subKeyName))
                         {
-                            // The first matching entry in either view wins. Its
-                            // UninstallString may be null, which the caller treats
-                            // as not found.
-                            return subKey.GetValue("UninstallString") as string;
-                        }
+                            if (subKey != null)
+                            {
+                                string displayName = subKey.GetValue("DisplayName") as string;
+                                string displayPublisher = subKey.GetValue("Publisher") as string;
+                                string displayVersion = subKey.GetValue("DisplayVersion") as string;
 
+                                // The display name may match by app name or by containing the
+                                // version. The publisher and exact version checks below narrow the
+                                // match.
+                                if (!string.IsNullOrEmpty(displayName) && (displayName.Contains(appName, StringComparison.OrdinalIgnoreCase)
+                                    || displayName.Contains(version)))
+                                {
+                                    if (displayPublisher != null && AppConstants.publisherFilters.Any(filter => displayPublisher.Contains(filter, StringComparison.OrdinalIgnoreCase)))
+                                    {
+                                        if (string.IsNullOrEmpty(version) || (displayVersion != null && displayVersion.Equals(version, StringComparison.OrdinalIgnoreCase)))
+                                        {
+                                            // The first matching entry in either view wins. Its
+                                            // UninstallString may be null, which the caller treats
+                                            // as not found.
+                                            return subKey.GetValue("UninstallString") as string;
+                                        }
+
+                                    }
+                                }
+                            }
+                        }
                     }
                 }
             }
