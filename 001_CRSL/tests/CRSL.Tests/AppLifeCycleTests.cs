@@ -32,6 +32,7 @@ namespace CRSL.Tests
             Assert.Equal("Application killed successfully.", (string)killed["message"]["message"]);
             Assert.True(app.HasExited);
             Assert.Equal("Application not close, Close it manually.", (string)notRunning["message"]["message"]);
+            Assert.False((bool)notRunning["message"]["success"]);
         }
 
         [Fact]
@@ -66,9 +67,9 @@ namespace CRSL.Tests
 
             Assert.Equal("Repair functionality is not yet implemented.", (string)repair["message"]["message"]);
             Assert.Empty(repair["metadata"].AsArray()); // no access key
-            // Off Windows no installed application is found to launch or list.
+            // Off Windows no installed application is found to launch; reading the list still succeeds.
             Assert.Equal("Application launch error", (string)launch["message"]["message"]);
-            Assert.Equal("false", await client.GetStringAsync("appinfo"));
+            Assert.Equal("true", await client.GetStringAsync("appinfo"));
             Assert.Equal("Metadata updated successfully.", await putMetadata.Content.ReadAsStringAsync());
         }
 

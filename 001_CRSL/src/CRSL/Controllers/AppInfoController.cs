@@ -54,6 +54,7 @@ namespace CRSL.Controllers
             try
             {
                 AppInfoCollector.GetInstalledApplications(AppConstants.publisherFilters);
+                triggerResult = true;
             }
             catch (IOException ex)
             {
@@ -171,6 +172,11 @@ namespace CRSL.Controllers
                         return StatusCode(500, new { error = "Unexpected error while downloading/extracting local version installer: " + ex.Message });
                     }
                 }
+                else
+                {
+                    SellaLix.Helper.Services.PopupService.DownloadStatusStore.Status = "completed";
+                    SellaLix.Helper.Services.PopupService.DownloadStatusStore.Message = "Download completed!";
+                }
                 var productCode = AppInfoCollector.GetProductCodeByExactName("Qi Wireless Power Test Suite Launcher")
                     ?? AppInfoCollector.GetProductCodeByExactName("BRIVATRA Wireless Power Test Suite Launcher");
                 if (string.IsNullOrEmpty(productCode))
@@ -186,7 +192,7 @@ namespace CRSL.Controllers
                     CreateNoWindow = true,
                     WindowStyle = ProcessWindowStyle.Hidden
                 };
-                Process.Start(processStartInfo);
+                Process.Start(processStartInfo)?.Dispose();
 
                 return Ok(new { error = "App update triggered successfully." });
             }

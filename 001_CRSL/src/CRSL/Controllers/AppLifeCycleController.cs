@@ -49,10 +49,11 @@ namespace CRSL.Controllers
                 else if (appManager.Action == Actions.Update)
                 {
                     // For update, we use the uninstall helper to remove the old version
-                    // and then install the new version
+                    // and then, once that succeeded, install the new version
                     var uninstallHelper = new UninstallActionHelper();
-                    uninstallHelper.HandleUninstallAction(appManager);
-                    result = _installHelper.HandleInstallAction(appManager); ;
+                    result = uninstallHelper.HandleUninstallAction(appManager);
+                    if (result is OkObjectResult uninstallResult && (bool)(((dynamic)uninstallResult.Value)?.Success ?? false))
+                        result = _installHelper.HandleInstallAction(appManager); ;
                 }
                 else
                 {

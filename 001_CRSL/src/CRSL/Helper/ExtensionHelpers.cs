@@ -15,6 +15,7 @@ namespace CRSL.Helper
 			var timestamp = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
 			var prefixedMessage = $"[{timestamp}] {message}";
 			SerilogHelper.LogSerilogData(logLogType, prefixedMessage);
+			Console.ForegroundColor = prevColor;
 		}
 	}
 }

@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Management;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Microsoft.Win32;
 using CRSL.Models;
@@ -21,7 +22,7 @@ public static class AppLifecycleManager
             // from Process.Start, which the catch below turns into false.
             ValidateFilePath(installerPath);
 
-            Process process = InitializeProcess(installerPath);
+            using Process process = InitializeProcess(installerPath);
 
             // MSI packages go through msiexec so /quiet and /norestart apply; any other installer
             // runs elevated as-is with its own default UI and switches.
@@ -38,9 +39,9 @@ public static class AppLifecycleManager
 
             process.Start();
             process.WaitForExit();
-            // Only exit code 0 counts as success. For an MSI, a result such as "restart required"
-            // is reported as a failure.
-            return (process.ExitCode == 0);
+            // Exit code 0 counts as success, and so does 3010, a success whose restart /norestart
+            // held back. Any other result is reported as a failure.
+            return (process.ExitCode == 0 || process.ExitCode == 3010);
         }
         catch (Exception ex)
         {
@@ -389,10 +390,10 @@ public static class AppLifecycleManager
                                 string displayVersion = subKey.GetValue("DisplayVersion") as string;
 
                                 // The display name may match by app name or by containing the
-                                // version. The publisher and exact version checks below narrow the
+                                // version, when one is given. The publisher and exact version checks below narrow the
                                 // match.
                                 if (!string.IsNullOrEmpty(displayName) && (displayName.Contains(appName, StringComparison.OrdinalIgnoreCase)
-                                    || displayName.Contains(version)))
+                                    || (!string.IsNullOrEmpty(version) && displayName.Contains(version))))
                                 {
                                     if (displayPublisher != null && AppConstants.publisherFilters.Any(filter => displayPublisher.Contains(filter, StringComparison.OrdinalIgnoreCase)))
                                     {
@@ -446,12 +447,18 @@ public static class AppLifecycleManager
     {
         try
         {
+            // An uninstall string names the program, quoted or ending in ".exe", and may go on with
+            // its arguments, as in MsiExec.exe /X{product code}. The two are handed on apart.
+            Match program = Regex.Match(command, "^(\"[^\"]*\"|.*?\\.exe\\b)", RegexOptions.IgnoreCase);
+            string fileName = program.Success ? program.Value : command;
+
             // Start the uninstaller process
-            Process process = new()
+            using Process process = new()
             {
                 StartInfo = new ProcessStartInfo
                 {
-                    FileName = command,
+                    FileName = fileName.Trim('"'),
+                    Arguments = command.Substring(fileName.Length).Trim(),
                     UseShellExecute = true,  // Required for launching EXE
                     Verb = "runas"       // ✅ triggers admin rights
                 }
@@ -464,11 +471,12 @@ public static class AppLifecycleManager
             // Get the child process ID (if any)
             (int childProcessId, string childProcessName) = GetChildProcessInfo(process.Id);
 
-            // With no child found, the id stays -1. No running process has that id, so the wait
-            // loop below ends at once and the call still reports success.
+            // With no child found, the id stays -1 and the wait loop below ends at once, so the
+            // uninstaller itself, which may do the work on its own, is waited for here.
             if (childProcessId == -1)
             {
                 Console.Out.WriteLineWithTimestamp("Could not find child process. Uninstaller may have exited immediately.", SerilogLogTypes.Warning);
+                process.WaitForExit();
             }
 
             Console.Out.WriteLineWithTimestamp($"Tracking process: {childProcessName} (PID: {childProcessId})", SerilogLogTypes.Information);
@@ -530,11 +538,11 @@ public static class AppLifecycleManager
         {
             if (uninstallString.StartsWith("\""))
             {
-                // Trim the quotes and extract the path until the first quote
+                // The quoted part is the uninstaller's path; the app lies in the same folder
                 int endQuoteIndex = uninstallString.IndexOf('\"', 1);
                 if (endQuoteIndex > 0)
                 {
-                    executablePath = uninstallString.Substring(1, endQuoteIndex - 1); // Remove the first quote and return until the second
+                    executablePath = Path.Combine(Path.GetDirectoryName(uninstallString.Substring(1, endQuoteIndex - 1)), exeName);
                 }
             }
             else

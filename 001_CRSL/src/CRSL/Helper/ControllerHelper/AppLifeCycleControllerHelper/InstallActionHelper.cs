@@ -113,6 +113,7 @@ namespace CRSL.Helper.ControllerHelper.AppLifeCycleControllerHelper
                 catch (Exception ex)
                 {
                     Console.Out.WriteLineWithTimestamp(ex.ToString(), SerilogLogTypes.Error);
+                    result = Ok(new { Success = false, Message = "Application Installation Error" });
                 }
             }
 
@@ -242,6 +243,7 @@ namespace CRSL.Helper.ControllerHelper.AppLifeCycleControllerHelper
             catch (Exception ex)
             {
                 Console.Out.WriteLineWithTimestamp($"An error occurred: {ex.Message}", SerilogLogTypes.Information);
+                result = false;
             }
             return (result, extractedPath);
         }

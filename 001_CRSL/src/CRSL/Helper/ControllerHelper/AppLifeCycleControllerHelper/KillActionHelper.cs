@@ -28,7 +28,7 @@ namespace CRSL.Helper.ControllerHelper.AppLifeCycleControllerHelper
             }
             else
             {
-                result = Ok(new { Success = true, Message = "Application not close, Close it manually." });
+                result = Ok(new { Success = false, Message = "Application not close, Close it manually." });
             }
 
             return result;

@@ -36,6 +36,7 @@ namespace CRSL.Helper.ControllerHelper.AppLifeCycleControllerHelper
             catch (Exception ex)
             {
                 Console.Out.WriteLineWithTimestamp(ex.Message, SerilogLogTypes.Error);
+                result = Ok(new { Success = false, Message = "Uninstallation failed. Please uninstall manually and refresh the Application." });
             }
             return result;
         }
