@@ -25,7 +25,7 @@ namespace CRSLUpdater
                 if (counter > 60)
                 {
                     // Clear the printed progress and reset counter
-                    Console.Write("\r" + new string(' ', 100) + "\r" + message);
+                    Console.Write("\r" + new string(' ', message.Length + counter) + "\r" + message);
                     counter = 0;
                 }
 
@@ -49,13 +49,12 @@ namespace CRSLUpdater
         {
             try
             {
-                // Check if the process is running with elevated privileges. If not, relaunch as admin.
+                // Check if the process is running with elevated privileges. If not, relaunch as admin;
+                // the elevated copy carries out the update, so this one ends either way.
                 if (!IsRunAsAdministrator())
                 {
-                    if (!TryElevate(newMsiPath, oldMsiPath, productCode, installedAppExePath))
-                    {
-                        return;
-                    }
+                    TryElevate(newMsiPath, oldMsiPath, productCode, installedAppExePath);
+                    return;
                 }
 
                 Console.Title = "Application Updater";
@@ -107,6 +106,7 @@ namespace CRSLUpdater
                     bool uninstallSuccess = UninstallApplicationWithRestart(productCode, newMsiPath, oldMsiPath, installedAppExePath);
                     if (!uninstallSuccess)
                     {
+                        File.Delete(resumeFlagPath);
                         return;
                     }
                     Log("Step 2 completed. Waiting 5 seconds before next step...");
@@ -122,7 +122,7 @@ namespace CRSLUpdater
                 Thread.Sleep(5000);
 
                 Log("Starting Step 4: Relaunching the application...");
-                RelaunchApplication(installedAppExePath);
+                bool launched = RelaunchApplication(installedAppExePath);
                 Log("Step 4 completed.");
 
                 // Clean up resume flag file
@@ -140,7 +140,8 @@ namespace CRSLUpdater
                 }
 
                 Log("Update completed successfully.");
-                Console.WriteLine("App launched successfully!");
+                if (launched)
+                    Console.WriteLine("App launched successfully!");
                 Console.WriteLine("\nPress any key to exit...");
                 Console.ReadKey();
 
@@ -245,7 +246,8 @@ namespace CRSLUpdater
                             "BRIVATRA Wireless Power Test Suite Launcher update is in progress", false);
                         Log($"Uninstaller process completed. Exit code: {uninstallProcess.ExitCode}");
 
-                        if (uninstallProcess.ExitCode != 0)
+                        // 3010 is a success whose restart REBOOT=ReallySuppress held back.
+                        if (uninstallProcess.ExitCode != 0 && uninstallProcess.ExitCode != 3010)
                         {
                             string errorMessage = GetMsiErrorDescription(uninstallProcess.ExitCode);
                             Log($"Uninstallation failed with exit code {uninstallProcess.ExitCode}: {errorMessage}");
@@ -276,6 +278,7 @@ namespace CRSLUpdater
             {
                 // Create a batch file that monitors for a resume flag file
                 string monitorScript = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "restart_monitor.bat");
+                string resumeFlagPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "update_resume.flag");
                 string currentExePath = Assembly.GetExecutingAssembly().Location;
 
                 string batchContent = $@"@echo off
@@ -284,8 +287,10 @@ timeout /t 30 /nobreak >nul
 echo Checking if updater is still running...
 tasklist /fi ""imagename eq CRSLUpdater.exe"" | find /i ""CRSLUpdater.exe"" >nul
 if errorlevel 1 (
-    echo Updater terminated unexpectedly. Restarting...
-    ""{currentExePath}"" ""{newMsiPath}"" ""{oldMsiPath}"" ""{productCode}"" ""{installedAppExePath}""
+    if exist ""{resumeFlagPath}"" (
+        echo Updater terminated unexpectedly. Restarting...
+        ""{currentExePath}"" ""{newMsiPath}"" ""{oldMsiPath}"" ""{productCode}"" ""{installedAppExePath}""
+    )
 ) else (
     echo Updater still running normally.
 )
@@ -348,7 +353,7 @@ del ""{monitorScript}"" >nul 2>&1
                                 ShowProgressWhileProcessRunning(installProcess,
                                     "BRIVATRA Wireless Power Test Suite Launcher update is in progress", false);
 
-                                if (installProcess.ExitCode == 0)
+                                if (installProcess.ExitCode == 0 || installProcess.ExitCode == 3010)
                                 {
                                     // Move newline after completion of progress indicator.
                                     Console.WriteLine();
@@ -356,7 +361,7 @@ del ""{monitorScript}"" >nul 2>&1
 
                                 Log($"Installer process completed. Exit code: {installProcess.ExitCode}");
 
-                                if (installProcess.ExitCode == 0)
+                                if (installProcess.ExitCode == 0 || installProcess.ExitCode == 3010)
                                 {
                                     installSuccess = true;
                                     Log($"Installation attempt {attempt} completed successfully.");
@@ -421,7 +426,7 @@ del ""{monitorScript}"" >nul 2>&1
                                         ShowProgressWhileProcessRunning(installProcess,
                                             "BRIVATRA Wireless Power Test Suite Launcher update is in progress", false);
 
-                                        if (installProcess.ExitCode == 0)
+                                        if (installProcess.ExitCode == 0 || installProcess.ExitCode == 3010)
                                         {
                                             // Move newline after completion of progress indicator.
                                             Console.WriteLine();
@@ -429,7 +434,7 @@ del ""{monitorScript}"" >nul 2>&1
 
                                         Log($"Fallback installer process completed. Exit code: {installProcess.ExitCode}");
 
-                                        if (installProcess.ExitCode == 0)
+                                        if (installProcess.ExitCode == 0 || installProcess.ExitCode == 3010)
                                         {
                                             installSuccess = true;
                                             Log($"Fallback installation attempt {attempt} completed successfully.");
@@ -592,8 +597,8 @@ del ""{monitorScript}"" >nul 2>&1
                 case 1638: return "Another version of this product is already installed";
                 case 1639: return "Invalid command line argument";
                 case 1640: return "Only administrators have permission to add, remove, or configure server software during a Terminal services remote session";
-                case 1641: return "The requested operation completed successfully - system restart required";
-                case 1642: return "The requested operation completed successfully - system restart initiated";
+                case 1641: return "The requested operation completed successfully - system restart initiated";
+                case 1642: return "The upgrade patch cannot be installed - the program to be upgraded may be missing";
                 default: return $"Unknown MSI error code {exitCode}";
             }
         }
@@ -605,7 +610,6 @@ del ""{monitorScript}"" >nul 2>&1
                 1601, // Windows Installer service could not be accessed
                 1612, // Installation source for this product is not available
                 1613, // This installation package cannot be installed by the Windows Installer service
-                1618, // Another installation is already in progress
                 1619, // This installation package could not be opened
                 1620, // This installation package could not be opened - contact the application vendor
                 1625, // Installation is forbidden by system policy
@@ -618,7 +622,7 @@ del ""{monitorScript}"" >nul 2>&1
             return Array.Exists(fatalErrors, error => error == exitCode);
         }
 
-        private static void RelaunchApplication(string installedAppExePath)
+        private static bool RelaunchApplication(string installedAppExePath)
         {
             try
             {
@@ -627,7 +631,7 @@ del ""{monitorScript}"" >nul 2>&1
                 if (!File.Exists(installedAppExePath))
                 {
                     Log("Application executable not found at path: " + installedAppExePath);
-                    return;
+                    return false;
                 }
 
                 Log("Starting application process...");
@@ -641,10 +645,12 @@ del ""{monitorScript}"" >nul 2>&1
                 {
                     Log("Failed to start application - Process.Start returned null");
                 }
+                return appProcess != null;
             }
             catch (Exception ex)
             {
                 Log($"Failed to relaunch application: {ex}");
+                return false;
             }
         }
 

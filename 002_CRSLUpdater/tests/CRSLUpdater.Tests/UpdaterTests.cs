@@ -12,6 +12,7 @@ namespace CRSLUpdater.Tests
             typeof(UpdaterTests).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().First(a => a.Key == key).Value;
 
         private readonly string workDir = Directory.CreateTempSubdirectory("crsl-updater-").FullName;
+        private string pathPrefix = "";
 
         /// <summary>Runs a copy of the updater from workDir, where it keeps its log and resume flag.</summary>
         private (string Output, string Log) RunUpdater(params string[] args)
@@ -21,7 +22,7 @@ namespace CRSLUpdater.Tests
             var startInfo = new ProcessStartInfo("mono") { RedirectStandardOutput = true, RedirectStandardInput = true };
             startInfo.ArgumentList.Add(exe);
             args.ToList().ForEach(startInfo.ArgumentList.Add);
-            startInfo.Environment["PATH"] = Path.GetFullPath(Metadata("StubsBin")) + ":" + Environment.GetEnvironmentVariable("PATH");
+            startInfo.Environment["PATH"] = pathPrefix + Path.GetFullPath(Metadata("StubsBin")) + ":" + Environment.GetEnvironmentVariable("PATH");
 
             using var updater = Process.Start(startInfo);
             updater.StandardInput.Close();
@@ -63,6 +64,24 @@ namespace CRSLUpdater.Tests
             Assert.False(Directory.Exists(Path.GetDirectoryName(oldMsi)));
             Assert.True(SpinWait.SpinUntil(() => File.Exists(relaunched), 5000));
             Assert.Contains("Update completed successfully.", log);
+        }
+
+        [Fact]
+        [UnsupportedOSPlatform("windows")]
+        public void Update_WhenTheUninstallFails_StopsAndLeavesNoResumeFlag()
+        {
+            string failingMsiexec = Path.Combine(workDir, "failing", "msiexec");
+            Directory.CreateDirectory(Path.GetDirectoryName(failingMsiexec));
+            File.WriteAllText(failingMsiexec, "#!/bin/sh\nexit 1\n");
+            File.SetUnixFileMode(failingMsiexec, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+            pathPrefix = Path.GetDirectoryName(failingMsiexec) + ":";
+
+            var (_, log) = RunUpdater(CreateMsi("2.0.0"), CreateMsi("1.0.0"), "{PRODUCT-CODE}", Path.Combine(workDir, "App.exe"));
+
+            Assert.Contains("Uninstallation failed with exit code 1:", log);
+            Assert.DoesNotContain("Starting Step 3", log);
+            // A flag left behind would make the next run skip the kill and the uninstall.
+            Assert.False(File.Exists(Path.Combine(workDir, "update_resume.flag")));
         }
 
         [Fact]

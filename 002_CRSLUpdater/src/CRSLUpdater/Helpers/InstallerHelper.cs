@@ -39,8 +39,8 @@ namespace CRSLUpdater.Helpers
                 case 1638: return "Another version of this product is already installed";
                 case 1639: return "Invalid command line argument";
                 case 1640: return "Only administrators have permission to add, remove, or configure server software during a Terminal services remote session";
-                case 1641: return "The requested operation completed successfully - system restart required";
-                case 1642: return "The requested operation completed successfully - system restart initiated";
+                case 1641: return "The requested operation completed successfully - system restart initiated";
+                case 1642: return "The upgrade patch cannot be installed - the program to be upgraded may be missing";
                 default: return $"Unknown MSI error code {exitCode}";
             }
         }
@@ -52,7 +52,6 @@ namespace CRSLUpdater.Helpers
                 1601, // Windows Installer service could not be accessed
                 1612, // Installation source for this product is not available
                 1613, // This installation package cannot be installed by the Windows Installer service
-                1618, // Another installation is already in progress
                 1619, // This installation package could not be opened
                 1620, // This installation package could not be opened - contact the application vendor
                 1625, // Installation is forbidden by system policy

@@ -126,7 +126,7 @@ namespace CRSLUpdater.Helpers
                 if (counter > 60)
                 {
                     // Clear the printed progress and reset counter
-                    Console.Write("\r" + new string(' ', 40) + "\r" + message);
+                    Console.Write("\r" + new string(' ', message.Length + counter) + "\r" + message);
                     counter = 0;
                 }
 
