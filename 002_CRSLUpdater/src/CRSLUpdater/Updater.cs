@@ -41,6 +41,9 @@ namespace CRSLUpdater
 
         private static readonly string logFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "UpdaterLog.txt");
 
+        // Read by the update and by the restart monitor
+        private static readonly string resumeFlagPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "update_resume.flag");
+
         private static void Log(string message)
         {
             File.AppendAllText(logFile, $"[{DateTime.Now:yyyy-MM-dd HH:mm:ss}] {message}{Environment.NewLine}");
@@ -60,7 +63,6 @@ namespace CRSLUpdater
                 Console.Title = "Application Updater";
 
                 // Check for resume flag file (indicates we're resuming after uninstallation)
-                string resumeFlagPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "update_resume.flag");
                 bool isResumingUpdate = File.Exists(resumeFlagPath);
 
                 if (isResumingUpdate)
@@ -246,8 +248,7 @@ namespace CRSLUpdater
                             "BRIVATRA Wireless Power Test Suite Launcher update is in progress", false);
                         Log($"Uninstaller process completed. Exit code: {uninstallProcess.ExitCode}");
 
-                        // 3010 is a success whose restart REBOOT=ReallySuppress held back.
-                        if (uninstallProcess.ExitCode != 0 && uninstallProcess.ExitCode != 3010)
+                        if (!IsMsiSuccess(uninstallProcess.ExitCode))
                         {
                             string errorMessage = GetMsiErrorDescription(uninstallProcess.ExitCode);
                             Log($"Uninstallation failed with exit code {uninstallProcess.ExitCode}: {errorMessage}");
@@ -278,7 +279,6 @@ namespace CRSLUpdater
             {
                 // Create a batch file that monitors for a resume flag file
                 string monitorScript = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "restart_monitor.bat");
-                string resumeFlagPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "update_resume.flag");
                 string currentExePath = Assembly.GetExecutingAssembly().Location;
 
                 string batchContent = $@"@echo off
@@ -353,7 +353,7 @@ del ""{monitorScript}"" >nul 2>&1
                                 ShowProgressWhileProcessRunning(installProcess,
                                     "BRIVATRA Wireless Power Test Suite Launcher update is in progress", false);
 
-                                if (installProcess.ExitCode == 0 || installProcess.ExitCode == 3010)
+                                if (IsMsiSuccess(installProcess.ExitCode))
                                 {
                                     // Move newline after completion of progress indicator.
                                     Console.WriteLine();
@@ -361,7 +361,7 @@ del ""{monitorScript}"" >nul 2>&1
 
                                 Log($"Installer process completed. Exit code: {installProcess.ExitCode}");
 
-                                if (installProcess.ExitCode == 0 || installProcess.ExitCode == 3010)
+                                if (IsMsiSuccess(installProcess.ExitCode))
                                 {
                                     installSuccess = true;
                                     Log($"Installation attempt {attempt} completed successfully.");
@@ -426,7 +426,7 @@ del ""{monitorScript}"" >nul 2>&1
                                         ShowProgressWhileProcessRunning(installProcess,
                                             "BRIVATRA Wireless Power Test Suite Launcher update is in progress", false);
 
-                                        if (installProcess.ExitCode == 0 || installProcess.ExitCode == 3010)
+                                        if (IsMsiSuccess(installProcess.ExitCode))
                                         {
                                             // Move newline after completion of progress indicator.
                                             Console.WriteLine();
@@ -434,7 +434,7 @@ del ""{monitorScript}"" >nul 2>&1
 
                                         Log($"Fallback installer process completed. Exit code: {installProcess.ExitCode}");
 
-                                        if (installProcess.ExitCode == 0 || installProcess.ExitCode == 3010)
+                                        if (IsMsiSuccess(installProcess.ExitCode))
                                         {
                                             installSuccess = true;
                                             Log($"Fallback installation attempt {attempt} completed successfully.");
@@ -602,6 +602,9 @@ del ""{monitorScript}"" >nul 2>&1
                 default: return $"Unknown MSI error code {exitCode}";
             }
         }
+
+        // 0, or 3010: a success whose restart REBOOT=ReallySuppress held back
+        private static bool IsMsiSuccess(int exitCode) => exitCode == 0 || exitCode == 3010;
 
         // Helper method to determine if an MSI error is fatal (shouldn't be retried)
         private static bool IsFatalMsiError(int exitCode)

@@ -137,9 +137,6 @@ namespace CRSL.Controllers
                             latestJson.DownloadLink,
                             localversion,
                             AppConstants.BaseDir);
-                        // Mark as completed after both downloads
-                        SellaLix.Helper.Services.PopupService.DownloadStatusStore.Status = "completed";
-                        SellaLix.Helper.Services.PopupService.DownloadStatusStore.Message = "Download completed!";
                     }
                     catch (IOException ex)
                     {
@@ -172,11 +169,9 @@ namespace CRSL.Controllers
                         return StatusCode(500, new { error = "Unexpected error while downloading/extracting local version installer: " + ex.Message });
                     }
                 }
-                else
-                {
-                    SellaLix.Helper.Services.PopupService.DownloadStatusStore.Status = "completed";
-                    SellaLix.Helper.Services.PopupService.DownloadStatusStore.Message = "Download completed!";
-                }
+                // Mark as completed after both downloads
+                SellaLix.Helper.Services.PopupService.DownloadStatusStore.Status = "completed";
+                SellaLix.Helper.Services.PopupService.DownloadStatusStore.Message = "Download completed!";
                 var productCode = AppInfoCollector.GetProductCodeByExactName("Qi Wireless Power Test Suite Launcher")
                     ?? AppInfoCollector.GetProductCodeByExactName("BRIVATRA Wireless Power Test Suite Launcher");
                 if (string.IsNullOrEmpty(productCode))
