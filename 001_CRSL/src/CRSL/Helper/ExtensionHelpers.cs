@@ -6,7 +6,7 @@ namespace CRSL.Helper
 {
 	public static class ExtensionHelpers
 	{
-		public static void WriteLineWithTimestamp(this TextWriter writer, string message, SerilogLogTypes logLogType)
+		public static void WriteLineWithTimestamp(this TextWriter writer, string message, SerilogLogTypes logType)
 		{
 			var prevColor = Console.ForegroundColor;
 			Console.ForegroundColor = ConsoleColor.Red;
@@ -14,7 +14,7 @@ namespace CRSL.Helper
 			// Serilog.
 			var timestamp = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
 			var prefixedMessage = $"[{timestamp}] {message}";
-			SerilogHelper.LogSerilogData(logLogType, prefixedMessage);
+			SerilogHelper.LogSerilogData(logType, prefixedMessage);
 			Console.ForegroundColor = prevColor;
 		}
 	}

@@ -9,7 +9,7 @@ namespace CRSL.Models
         public CRSLMetaDataInfo(string appMode = "", string appHWType = "", string certificationVersion = "", string applicableCertificationVersion = "",
             string sWVersion = "", string crslVersion = "", string releaseType = "", string fWVersion = "",
             string pPSEload = "", string actualEXEPath = "", string installerPath = "", bool applicationInstalled = false,
-            bool applicationRunning = false, bool isUpdateAvailable = false, int updateAvailableVersionID = 0, bool appPresenInMetaData = false, string visiblity = "")
+            bool applicationRunning = false, bool isUpdateAvailable = false, int updateAvailableVersionID = 0, bool canRemoveFromMetaData = false, string visiblity = "")
         {
             AppMode = appMode;
             AppHWType = appHWType;
@@ -26,7 +26,7 @@ namespace CRSL.Models
             ApplicationRunning = applicationRunning;
             IsUpdateAvailable = isUpdateAvailable;
             UpdateAvailableVersionID = updateAvailableVersionID;
-            CanRemoveFromMetaData = appPresenInMetaData;
+            CanRemoveFromMetaData = canRemoveFromMetaData;
             Visiblity = visiblity;
         }
         public string? AppMode { get; set; }

@@ -295,9 +295,9 @@ public static class AppLifecycleManager
                         {
                             var workingDirectory = Path.GetDirectoryName(selectedExecutablePath);
 
-                            string _appName = AppInfoCollector.GetExecutableName(appName);
+                            string executableName = AppInfoCollector.GetExecutableName(appName);
                             var matchingProcesses = Process.GetProcesses()
-                                          .Where(p => p.ProcessName == "C3BrowserApp" || p.ProcessName == _appName
+                                          .Where(p => p.ProcessName == "C3BrowserApp" || p.ProcessName == executableName
                                           || p.ProcessName.StartsWith("C3"))
                                           .ToList();
 

@@ -39,7 +39,7 @@ namespace SellaLix.Helper.Services
         public ActionResult<Dictionary<string, ActionItems>> GetPolingBucketData()
         {
             // Dictionary holding the popup items keyed by bucket
-            Dictionary<string,ActionItems> myDictionary = new Dictionary<string, ActionItems>();
+            Dictionary<string,ActionItems> pollingBuckets = new Dictionary<string, ActionItems>();
 
             ActionItems enablePollingBucket = new ActionItems()
             {               
@@ -58,11 +58,11 @@ namespace SellaLix.Helper.Services
 
             if (AppConstants.enablePopup)
             {
-                myDictionary.Add(PolingBucketEnum.Install.ToString(), enablePollingBucket);
+                pollingBuckets.Add(PolingBucketEnum.Install.ToString(), enablePollingBucket);
             }
             else
             {
-                myDictionary.Add(PolingBucketEnum.Install.ToString(), disablePollingBucket);
+                pollingBuckets.Add(PolingBucketEnum.Install.ToString(), disablePollingBucket);
             }
 
             ActionItems downloadPopup = new ActionItems()
@@ -70,12 +70,12 @@ namespace SellaLix.Helper.Services
                 DisplayText = DownloadStatusStore.Message,
                 YesNo = DownloadStatusStore.Status == "downloading"
             };
-            myDictionary.Add(PolingBucketEnum.Download.ToString(),downloadPopup);
+            pollingBuckets.Add(PolingBucketEnum.Download.ToString(),downloadPopup);
      
       
 
             // Return the dictionary
-            return myDictionary;
+            return pollingBuckets;
         }
 
         public class ResponseActions

@@ -14,13 +14,13 @@ namespace CRSL.Helper.ControllerHelper.AppLifeCycleControllerHelper
     /// </summary>
     public class InstallActionHelper : Controller
     {
-        readonly HubspotUploadHelper _uploadexe;
-        readonly HubspotDownloadHelper _downloadURL;
+        readonly HubspotUploadHelper _uploadHelper;
+        readonly HubspotDownloadHelper _downloadHelper;
         public bool proceedInstallAction = false;
         public InstallActionHelper()
         {
-            _uploadexe = new HubspotUploadHelper();
-            _downloadURL = new HubspotDownloadHelper();
+            _uploadHelper = new HubspotUploadHelper();
+            _downloadHelper = new HubspotDownloadHelper();
         }
 
         /// <summary>
