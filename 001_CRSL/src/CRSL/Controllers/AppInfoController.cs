@@ -172,8 +172,8 @@ namespace CRSL.Controllers
                 // Mark as completed after both downloads
                 SellaLix.Helper.Services.PopupService.DownloadStatusStore.Status = "completed";
                 SellaLix.Helper.Services.PopupService.DownloadStatusStore.Message = "Download completed!";
-                var productCode = AppInfoCollector.GetProductCodeByExactName("Qi Wireless Power Test Suite Launcher")
-                    ?? AppInfoCollector.GetProductCodeByExactName("BRIVATRA Wireless Power Test Suite Launcher");
+                var productCode = AppInfoCollector.GetProductCodeByExactName(AppConstants.AppDisplayName)
+                    ?? AppInfoCollector.GetProductCodeByExactName(AppConstants.AppBaseName);
                 if (string.IsNullOrEmpty(productCode))
                     return NotFound(new { error = "ProductCode not found for the specified application." });
 

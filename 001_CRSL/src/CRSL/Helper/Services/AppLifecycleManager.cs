@@ -460,7 +460,7 @@ public static class AppLifecycleManager
                     FileName = fileName.Trim('"'),
                     Arguments = command.Substring(fileName.Length).Trim(),
                     UseShellExecute = true,  // Required for launching EXE
-                    Verb = "runas"       // ✅ triggers admin rights
+                    Verb = "runas"       // triggers admin rights
                 }
             };
             process.Start();
@@ -622,9 +622,9 @@ public static class LaunchElectron
     public static void LaunchElectronApp()
     {
         //Kill the application then relaunch.
-        if (AppInfoCollector.CheckAppState("Qi Wireless Power Test Suite Launcher Client", null))
+        if (AppInfoCollector.CheckAppState(AppConstants.ClientApplicationName, null))
         {
-            AppLifecycleManager.KillApplication("Qi Wireless Power Test Suite Launcher Client","0.1.0.0");
+            AppLifecycleManager.KillApplication(AppConstants.ClientApplicationName,"0.1.0.0");
         }
 
         try
@@ -633,8 +633,8 @@ public static class LaunchElectron
             {
                 StartInfo = new ProcessStartInfo
                 {
-                    FileName = Path.Combine(@"C:\Program Files\BRIVATRA","BRIVATRA Wireless Power Test Suite Launcher",
-                       "rootData","Qi Wireless Power Test Suite Launcher Client"),
+                    FileName = Path.Combine(@"C:\Program Files\BRIVATRA",AppConstants.AppBaseName,
+                       "rootData",AppConstants.ClientApplicationName),
                     UseShellExecute = true,
                     CreateNoWindow = false
                 }

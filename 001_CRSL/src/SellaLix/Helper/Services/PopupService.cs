@@ -53,7 +53,6 @@ namespace SellaLix.Helper.Services
                 YesNo = false
             };
 
-            CRSL.Models.AppManager appManager = new CRSL.Models.AppManager();
          
 
             if (AppConstants.enablePopup)

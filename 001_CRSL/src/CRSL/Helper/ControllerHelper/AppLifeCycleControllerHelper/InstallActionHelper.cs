@@ -42,7 +42,7 @@ namespace CRSL.Helper.ControllerHelper.AppLifeCycleControllerHelper
                 //check similar applications installed in the system
                 if (HelperForActions.VerifySimilarAppMode(appManager, out List<ApplicationInfo> similarInstalledApps))
                 {
-                    return result = GetSimilarAppInstalledResponse(similarInstalledApps, appManager);
+                    return GetSimilarAppInstalledResponse(similarInstalledApps, appManager);
                 }
                 else
                 {
@@ -56,7 +56,7 @@ namespace CRSL.Helper.ControllerHelper.AppLifeCycleControllerHelper
                 //check similar applications installed in the system
                 if (HelperForActions.VerifySimilarAppMode(appManager, out List<ApplicationInfo> similarInstalledApps))
                 {
-                    return result = GetSimilarAppInstalledResponse(similarInstalledApps, appManager);
+                    return GetSimilarAppInstalledResponse(similarInstalledApps, appManager);
                 }
 
                 var (success, extractedPath) = InstallAfterDownload(packageUrl).GetAwaiter().GetResult();

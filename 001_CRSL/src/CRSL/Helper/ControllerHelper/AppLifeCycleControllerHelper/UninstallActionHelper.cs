@@ -36,7 +36,7 @@ namespace CRSL.Helper.ControllerHelper.AppLifeCycleControllerHelper
             catch (Exception ex)
             {
                 Console.Out.WriteLineWithTimestamp(ex.Message, SerilogLogTypes.Error);
-                result = Ok(new { Success = false, Message = "Uninstallation failed. Please uninstall manually and refresh the Application." });
+                result = Ok(new { Success = false, Message = AppConstants.UninstallFailureMessage });
             }
             return result;
         }
@@ -48,8 +48,8 @@ namespace CRSL.Helper.ControllerHelper.AppLifeCycleControllerHelper
             {
                 Success = isUninstalled,
                 Message = isUninstalled
-                    ? "Application uninstalled successfully."
-                    : "Uninstallation failed. Please uninstall manually and refresh the Application."
+                    ? AppConstants.UninstallSuccessMessage
+                    : AppConstants.UninstallFailureMessage
             });
         }
 
