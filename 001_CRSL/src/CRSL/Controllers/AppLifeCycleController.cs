@@ -22,7 +22,6 @@ namespace CRSL.Controllers
             ActionResult result = Ok();
             try
             {
-                bool actionSuccess = false;
                 if (appManager.Action == Actions.Install)
                 {
                     result = _installHelper.HandleInstallAction(appManager);

@@ -76,7 +76,6 @@ namespace CRSL.Controllers
             try
             {
                
-                var changesDetected = false;
 
                 return Ok("Metadata updated successfully.");
 
