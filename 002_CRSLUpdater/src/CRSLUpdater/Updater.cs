@@ -402,11 +402,11 @@ del ""{monitorScript}"" >nul 2>&1
                     {
                         Log("Starting fallback installation with old MSI: " + oldMsiPath);
 
-                        for (int attempt = 1; attempt <= 2; attempt++)
+                        for (int attempt = 1; attempt <= maxAttempts; attempt++)
                         {
                             try
                             {
-                                Log($"Fallback install attempt {attempt} of 2 starting...");
+                                Log($"Fallback install attempt {attempt} of {maxAttempts} starting...");
 
                                 ProcessStartInfo startInfo = new ProcessStartInfo()
                                 {
@@ -447,7 +447,7 @@ del ""{monitorScript}"" >nul 2>&1
                                             if (IsFatalMsiError(installProcess.ExitCode))
                                                 break;
 
-                                            if (attempt < 2)
+                                            if (attempt < maxAttempts)
                                             {
                                                 Log($"Waiting 3 seconds before fallback retry attempt {attempt + 1}...");
                                                 Thread.Sleep(3000);
@@ -504,19 +504,18 @@ del ""{monitorScript}"" >nul 2>&1
                     string? newMsiDirectory = Path.GetDirectoryName(newMsiPath);
                     if (!string.IsNullOrEmpty(newMsiDirectory))
                     {
-                        string newMsiFolderPath = newMsiDirectory;
-                        if (Directory.Exists(newMsiFolderPath))
+                        if (Directory.Exists(newMsiDirectory))
                         {
                             try
                             {
-                                string versionName = Path.GetFileName(newMsiFolderPath);
-                                Log($"Deleting new MSI version folder: {newMsiFolderPath} (version: {versionName})");
-                                Directory.Delete(newMsiFolderPath, true);
-                                Log("Successfully deleted new MSI folder: " + newMsiFolderPath);
+                                string versionName = Path.GetFileName(newMsiDirectory);
+                                Log($"Deleting new MSI version folder: {newMsiDirectory} (version: {versionName})");
+                                Directory.Delete(newMsiDirectory, true);
+                                Log("Successfully deleted new MSI folder: " + newMsiDirectory);
                             }
                             catch (Exception ex)
                             {
-                                Log("Failed to delete new MSI folder " + newMsiFolderPath + ": " + ex.Message);
+                                Log("Failed to delete new MSI folder " + newMsiDirectory + ": " + ex.Message);
                             }
                         }
                     }
@@ -530,25 +529,24 @@ del ""{monitorScript}"" >nul 2>&1
 
                     if (!string.IsNullOrEmpty(oldMsiDirectory))
                     {
-                        string oldMsiFolderPath = oldMsiDirectory;
                         string newMsiFolderPath = newMsiDirectory ?? "";
 
                         // Only delete if it's not the same as the new MSI folder
-                        if (Directory.Exists(oldMsiFolderPath) && !string.Equals(oldMsiFolderPath, newMsiFolderPath, StringComparison.OrdinalIgnoreCase))
+                        if (Directory.Exists(oldMsiDirectory) && !string.Equals(oldMsiDirectory, newMsiFolderPath, StringComparison.OrdinalIgnoreCase))
                         {
                             try
                             {
-                                string versionName = Path.GetFileName(oldMsiFolderPath);
-                                Log($"Deleting old MSI version folder: {oldMsiFolderPath} (version: {versionName})");
-                                Directory.Delete(oldMsiFolderPath, true);
-                                Log("Successfully deleted old MSI folder: " + oldMsiFolderPath);
+                                string versionName = Path.GetFileName(oldMsiDirectory);
+                                Log($"Deleting old MSI version folder: {oldMsiDirectory} (version: {versionName})");
+                                Directory.Delete(oldMsiDirectory, true);
+                                Log("Successfully deleted old MSI folder: " + oldMsiDirectory);
                             }
                             catch (Exception ex)
                             {
-                                Log("Failed to delete old MSI folder " + oldMsiFolderPath + ": " + ex.Message);
+                                Log("Failed to delete old MSI folder " + oldMsiDirectory + ": " + ex.Message);
                             }
                         }
-                        else if (string.Equals(oldMsiFolderPath, newMsiFolderPath, StringComparison.OrdinalIgnoreCase))
+                        else if (string.Equals(oldMsiDirectory, newMsiFolderPath, StringComparison.OrdinalIgnoreCase))
                         {
                             Log("Old MSI folder is the same as new MSI folder - skipping duplicate cleanup");
                         }

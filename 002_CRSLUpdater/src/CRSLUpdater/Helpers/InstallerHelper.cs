@@ -76,19 +76,18 @@ namespace CRSLUpdater.Helpers
                     string? newMsiDirectory = Path.GetDirectoryName(newMsiPath);
                     if (!string.IsNullOrEmpty(newMsiDirectory))
                     {
-                        string newMsiFolderPath = newMsiDirectory;
-                        if (Directory.Exists(newMsiFolderPath))
+                        if (Directory.Exists(newMsiDirectory))
                         {
                             try
                             {
-                                string versionName = Path.GetFileName(newMsiFolderPath);
-                                log($"Deleting new MSI version folder: {newMsiFolderPath} (version: {versionName})");
-                                Directory.Delete(newMsiFolderPath, true);
-                                log("Successfully deleted new MSI folder: " + newMsiFolderPath);
+                                string versionName = Path.GetFileName(newMsiDirectory);
+                                log($"Deleting new MSI version folder: {newMsiDirectory} (version: {versionName})");
+                                Directory.Delete(newMsiDirectory, true);
+                                log("Successfully deleted new MSI folder: " + newMsiDirectory);
                             }
                             catch (Exception ex)
                             {
-                                log("Failed to delete new MSI folder " + newMsiFolderPath + ": " + ex.Message);
+                                log("Failed to delete new MSI folder " + newMsiDirectory + ": " + ex.Message);
                             }
                         }
                     }
@@ -102,25 +101,24 @@ namespace CRSLUpdater.Helpers
 
                     if (!string.IsNullOrEmpty(oldMsiDirectory))
                     {
-                        string oldMsiFolderPath = oldMsiDirectory;
                         string newMsiFolderPath = newMsiDirectory ?? "";
 
                         // Only delete if it's not the same as the new MSI folder
-                        if (Directory.Exists(oldMsiFolderPath) && !string.Equals(oldMsiFolderPath, newMsiFolderPath, StringComparison.OrdinalIgnoreCase))
+                        if (Directory.Exists(oldMsiDirectory) && !string.Equals(oldMsiDirectory, newMsiFolderPath, StringComparison.OrdinalIgnoreCase))
                         {
                             try
                             {
-                                string versionName = Path.GetFileName(oldMsiFolderPath);
-                                log($"Deleting old MSI version folder: {oldMsiFolderPath} (version: {versionName})");
-                                Directory.Delete(oldMsiFolderPath, true);
-                                log("Successfully deleted old MSI folder: " + oldMsiFolderPath);
+                                string versionName = Path.GetFileName(oldMsiDirectory);
+                                log($"Deleting old MSI version folder: {oldMsiDirectory} (version: {versionName})");
+                                Directory.Delete(oldMsiDirectory, true);
+                                log("Successfully deleted old MSI folder: " + oldMsiDirectory);
                             }
                             catch (Exception ex)
                             {
-                                log("Failed to delete old MSI folder " + oldMsiFolderPath + ": " + ex.Message);
+                                log("Failed to delete old MSI folder " + oldMsiDirectory + ": " + ex.Message);
                             }
                         }
-                        else if (string.Equals(oldMsiFolderPath, newMsiFolderPath, StringComparison.OrdinalIgnoreCase))
+                        else if (string.Equals(oldMsiDirectory, newMsiFolderPath, StringComparison.OrdinalIgnoreCase))
                         {
                             log("Old MSI folder is the same as new MSI folder - skipping duplicate cleanup");
                         }

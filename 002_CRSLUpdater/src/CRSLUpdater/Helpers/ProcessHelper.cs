@@ -85,7 +85,7 @@ namespace CRSLUpdater.Helpers
 
                 log("Executing taskkill command: taskkill " + startInfo.Arguments);
 
-                using (Process killProcess = Process.Start(startInfo)!)
+                using (Process killProcess = Process.Start(startInfo))
                 {
                     if (killProcess != null)
                     {
